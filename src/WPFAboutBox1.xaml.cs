@@ -50,7 +50,7 @@ namespace SkypeHistoryExporter
         {
             if (e.Uri != null && !String.IsNullOrEmpty(e.Uri.OriginalString))
             {
-                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                 e.Handled = true;
             }
         }
