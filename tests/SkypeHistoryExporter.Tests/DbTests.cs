@@ -13,7 +13,7 @@ namespace SkypeHistoryExporter.Tests {
         SQLiteConnection conn;
 
         // открыть как Db.open, без MessageBox
-        SQLiteConnection openDb(string sql) {
+        void openDb(string sql) {
             string path = Path.Combine(dir, "main.db");
             conn = new SQLiteConnection("Data Source=" + path + "; Version=3;");
             conn.Open();
@@ -23,7 +23,6 @@ create table conversations (id integer, identity text, displayname text);
 create table messages (convo_id integer, chatname text, from_dispname text, timestamp integer, body_xml text);" + sql;
                 cmd.ExecuteNonQuery();
             }
-            return conn;
         }
 
         public void Dispose() {
@@ -32,17 +31,13 @@ create table messages (convo_id integer, chatname text, from_dispname text, time
             Directory.Delete(dir, true);
         }
 
-        static string local(long timestamp) {
-            return DateTimeOffset.FromUnixTimeSeconds(timestamp).LocalDateTime.ToString("dd.MM.yyyy HH:mm:ss");
-        }
-
         [Fact]
         public void ContactsAreListedAndOldListCleared() {
-            SQLiteConnection db = openDb(@"insert into contacts values ('alice', 'Алиса А', 'Алиса');
+            openDb(@"insert into contacts values ('alice', 'Алиса А', 'Алиса');
 insert into contacts values ('bob', null, 'Боб');");
             List<Contact> contacts = new List<Contact> { new Contact { skypename = "old" } };
 
-            Db.getContactsFromDb(ref db, ref contacts);
+            Db.getContactsFromDb(ref conn, ref contacts);
 
             Assert.Equal(2, contacts.Count);
             Assert.Equal(new[] { "alice", "Алиса А", "Алиса" }, new[] { contacts[0].skypename, contacts[0].fullname, contacts[0].given_displayname });
@@ -63,7 +58,7 @@ insert into contacts values ('bob', null, 'Боб');");
 
         [Fact]
         public void PartnerMessagesInTimeOrderAndCounted() {
-            SQLiteConnection db = openDb(@"insert into conversations values (1, 'alice', 'Алиса');
+            openDb(@"insert into conversations values (1, 'alice', 'Алиса');
 insert into conversations values (2, 'bob', 'Боб');
 insert into conversations values (3, '#group', 'Группа');
 insert into messages values (1, '#alice/$me;1', 'Алиса', 1600030000, 'второе');
@@ -72,16 +67,16 @@ insert into messages values (2, 'bob', 'Боб', 1600025000, 'чужое');
 insert into messages values (3, 'alice', 'Алиса', 1600040000, 'по chatname');");
             List<Message> messages = new List<Message> { new Message() };
 
-            Db.getMessagesFromDb(ref db, ref messages, "alice");
+            Db.getMessagesFromDb(ref conn, ref messages, "alice");
 
             Assert.Equal(new[] { "первое", "второе", "по chatname" }, messages.ConvertAll(m => m.body_xml));
             Assert.Equal(new[] { "Я", "Алиса", "Алиса" }, messages.ConvertAll(m => m.from_dispname));
-            Assert.Equal(local(1600030000), messages[1].time);
-            Assert.Equal(3, Db.getCountMessagesFromDb(ref db, "alice"));
+            Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(1600030000).LocalDateTime.ToString("dd.MM.yyyy HH:mm:ss"), messages[1].time);
+            Assert.Equal(3, Db.getCountMessagesFromDb(ref conn, "alice"));
 
-            Db.getMessagesFromDb(ref db, ref messages, "carol");
+            Db.getMessagesFromDb(ref conn, ref messages, "carol");
             Assert.Empty(messages);
-            Assert.Equal(0, Db.getCountMessagesFromDb(ref db, "carol"));
+            Assert.Equal(0, Db.getCountMessagesFromDb(ref conn, "carol"));
         }
     }
 }
