@@ -45,6 +45,7 @@ namespace SkypeHistoryExporter {
             }
             sqlite_datareader.Dispose();
             sqlite_cmd.Dispose();
+            cmd.Dispose();
         }
 
         public static void getMessagesFromDb(ref SQLiteConnection conn, ref List<Message> MessagesList, string partnerLogin) {
@@ -74,6 +75,7 @@ namespace SkypeHistoryExporter {
             }
             sqlite_datareader.Dispose();
             sqlite_cmd.Dispose();
+            cmd.Dispose();
         }
 
         public static int getCountMessagesFromDb(ref SQLiteConnection conn, string partnerLogin) {
@@ -87,6 +89,7 @@ namespace SkypeHistoryExporter {
             sqlite_cmd.Parameters.AddWithValue("@partnerLogin", partnerLogin);
             dbValue = Convert.ToInt32(sqlite_cmd.ExecuteScalar());
             sqlite_cmd.Dispose();
+            cmd.Dispose();
             return dbValue;
         }
     }
