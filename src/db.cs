@@ -30,7 +30,6 @@ namespace SkypeHistoryExporter {
 
         public static void getContactsFromDb(ref SQLiteConnection conn, ref List<Contact> ContactsList) {
             ContactsList.Clear();
-            SQLiteCommand cmd = conn.CreateCommand();
             SQLiteCommand sqlite_cmd;
             SQLiteDataReader sqlite_datareader;
             sqlite_cmd = conn.CreateCommand();
@@ -45,12 +44,10 @@ namespace SkypeHistoryExporter {
             }
             sqlite_datareader.Dispose();
             sqlite_cmd.Dispose();
-            cmd.Dispose();
         }
 
         public static void getMessagesFromDb(ref SQLiteConnection conn, ref List<Message> MessagesList, string partnerLogin) {
             MessagesList.Clear();
-            SQLiteCommand cmd = conn.CreateCommand();
             SQLiteCommand sqlite_cmd;
             SQLiteDataReader sqlite_datareader;
             sqlite_cmd = conn.CreateCommand();
@@ -75,12 +72,10 @@ namespace SkypeHistoryExporter {
             }
             sqlite_datareader.Dispose();
             sqlite_cmd.Dispose();
-            cmd.Dispose();
         }
 
         public static int getCountMessagesFromDb(ref SQLiteConnection conn, string partnerLogin) {
             int dbValue = 0;
-            SQLiteCommand cmd = conn.CreateCommand();
             SQLiteCommand sqlite_cmd;
             sqlite_cmd = conn.CreateCommand();
             sqlite_cmd.CommandText = @"select count(*) from conversations
@@ -89,7 +84,6 @@ namespace SkypeHistoryExporter {
             sqlite_cmd.Parameters.AddWithValue("@partnerLogin", partnerLogin);
             dbValue = Convert.ToInt32(sqlite_cmd.ExecuteScalar());
             sqlite_cmd.Dispose();
-            cmd.Dispose();
             return dbValue;
         }
     }
