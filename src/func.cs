@@ -72,9 +72,7 @@ namespace SkypeHistoryExporter {
 
         public static void historyExportToTxt(List<Message> MessagesList, string FileName, DateTime DateTimeNowSave) {
             string result = "";
-            int i = 0;
             foreach (Message message in MessagesList) {
-                i++;
                 result = result + "[" + message.time + "] " + message.from_dispname + ": " + message.body_xml + Environment.NewLine;
             }
             result = result + Environment.NewLine;
