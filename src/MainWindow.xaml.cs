@@ -76,10 +76,10 @@ namespace SkypeHistoryExporter {
         private void exportButton_Click(object sender, RoutedEventArgs e) {
             if (contactsListBox.SelectedIndex < 0)
                 return;
-            Db.getMessagesFromDb(ref conn, ref MessagesList, ContactsList[contactsListBox.SelectedIndex].skypename);
             SaveDialog dialog = Func.historySaveDialog();
             if (dialog == null)
                 return;
+            Db.getMessagesFromDb(ref conn, ref MessagesList, ContactsList[contactsListBox.SelectedIndex].skypename);
             if (dialog.formatIndex == 1)
                 Func.historyExportToHtm(MessagesList, dialog.fileName, dialog.dateTimeNowSave);
             else if (dialog.formatIndex == 2)
